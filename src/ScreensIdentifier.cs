@@ -1,0 +1,72 @@
+namespace ChromiumConcept.BusinessLayer
+{
+    using Models;
+    using System;
+    using System.Collections.Generic;
+    using System.Linq;
+    using System.Threading;
+    using System.Windows.Forms;
+    using Resources;
+
+    /// <summary>
+    /// Shows a centred identity window on each connected screen that has a matching entry in the
+    /// screen details.
+    /// </summary>
+    public class ScreensIdentifier
+    {
+        public static List<SplashNameId> IdentifyScreen(ref List<IdentityScreenModel> spaceDScreens)
+        {
+            var monitorSpaceIds = new List<SplashNameId>();
+            foreach (var screen in Screen.AllScreens)
+            {
+                // Screens are matched by device name; screens without a match get no window.
+                var curScreen = spaceDScreens.FirstOrDefault(item => item.DisplayName == screen.DeviceName);
+                if (curScreen != null)
+                {
+                    // Each window runs its own modal loop on its own thread, so the caller never
+                    // blocks.
+                    Thread thread = new Thread(() =>
+                    {
+                        using (var identityWindow = new SplashNameId(curScreen.ClientIp, curScreen.Index.ToString(), screen.Bounds))
+                        {
+                            // The list is returned before the threads add to it, and several
+                            // threads may add to it at once.
+                            monitorSpaceIds.Add(identityWindow);
+                            SetFormLocation(screen, identityWindow);
+                            identityWindow.WindowState = FormWindowState.Normal;
+                            identityWindow.BringToFront();
+                            identityWindow.TopLevel = true;
+                            identityWindow.Focus();
+                            identityWindow.ShowDialog();
+                        }
+                    });
+                    thread.Start();
+                }
+            }
+            return monitorSpaceIds;
+        }
+
+        public static void CloseWindows(ref List<SplashNameId> monitorSpaceIds)
+        {
+            if (monitorSpaceIds != null)
+            {
+                foreach (var identityWindow in monitorSpaceIds)
+                {
+                    // Closing is posted through BeginInvoke because each window belongs to the
+                    // thread that created it.
+                    identityWindow.BeginInvoke(new Action(identityWindow.Close));
+                }
+                monitorSpaceIds.Clear();
+            }
+        }
+
+        private static void SetFormLocation(Screen screen, Form identityWindow)
+        {
+            var currentScreenRect = screen.Bounds;
+            // Centres the window on the screen; for example, a 1920-wide screen at X 0 and a
+            // 400-wide window give Left 960 - 200 = 760.
+            identityWindow.Left = screen.Bounds.X + (int)Math.Round(0.5 * screen.Bounds.Width) - (int)Math.Round(0.5 * identityWindow.Width);
+            identityWindow.Top = screen.Bounds.Y + (int)Math.Round(0.5 * screen.Bounds.Height) - (int)Math.Round(0.5 * identityWindow.Height);
+        }
+    }
+}
