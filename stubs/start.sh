@@ -13,7 +13,7 @@ export SPACEWALL_STATE=${SPACEWALL_STATE:-/tmp/spacewall}
 export MONO_REGISTRY_PATH="$SPACEWALL_STATE/registry" HOME="$SPACEWALL_STATE/home"
 mkdir -p "$MONO_REGISTRY_PATH" "$HOME"
 [ -f "$exe" ] || dotnet build "$here/../src" -v q >&2
-csharp -s "$here/spacedesk.cs" "$clients"
+csharp -s "$here/spacedesk.csx" "$clients"
 cp "$here/browser.exe" "$SPACEWALL_STATE/browser.exe"
 csharp -e "Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@\"HTTP\\shell\\open\\command\").SetValue(null, \"\\\"$SPACEWALL_STATE/browser.exe\\\" %1\");"
 # The time server stand-in: any HTTP answer carries the Date header that the licence check reads.

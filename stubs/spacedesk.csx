@@ -1,5 +1,5 @@
 // Stand-in for the spacedesk display driver, which these machines lack. Run with Mono's csharp:
-//   csharp -s spacedesk.cs N
+//   csharp -s spacedesk.csx N
 // It marks clients 1..N connected the way the driver does, and any other client it finds
 // disconnected: client k is "client<k>" (lower case, as Mono gives subkey names back), at
 // 127.0.0.<k>, on VideoPresentTargetID k and on connector 16-k.
