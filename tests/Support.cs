@@ -62,7 +62,7 @@ namespace ChromiumConcept.Tests
 
     /// <summary>
     /// Marks clients connected in the registry as the spacedesk stand-in (stubs/spacedesk.csx)
-    /// does, in this process, whose registry caches what it has read.
+    /// does, in this process, whose registry caches what it has read; no client is in a wall.
     /// </summary>
     public static class Driver
     {
@@ -85,6 +85,7 @@ namespace ChromiumConcept.Tests
                     using (var volatileKey = client.CreateSubKey("Volatile"))
                     {
                         client.SetValue("ClientDescription", "spacedesk client 127.0.0." + k);
+                        client.DeleteValue("WallIndex", false);
                         volatileKey.SetValue("VideoPresentTargetID", k);
                         volatileKey.SetValue("ClientConnected", k <= clients ? 1 : 0);
                         connectors.SetValue("Connector" + (16 - k) + "_ClientDeviceID", "client" + k);
