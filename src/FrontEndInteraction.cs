@@ -274,9 +274,9 @@ namespace ChromiumConcept.BusinessLayer
             {
                 // Trial end is the stored, decrypted start date plus one month.
                 var expiredDate = Convert.ToDateTime(EncDec.Decrypt(CustomerProperties.RegistryGetStartDate(), true, "ENCRYPTION_KEY_PLACEHOLDER"));
-                // If the time server call fails, serverTime stays at MinValue, so the trial always
-                // counts as unexpired and the days left become very large.
-                var serverTime = DateTime.MinValue;
+                // If the time server call fails, serverTime stays at MaxValue, so the trial counts
+                // as expired, as it does in the licence check.
+                var serverTime = DateTime.MaxValue;
                 try
                 {
                     serverTime = SSHUtilities.GetDate();

@@ -4,7 +4,7 @@
 # stand-in, registers the default browser stand-in and runs the program under Xvfb with one screen
 # more than clients, the first primary. Standard input goes to the browser stand-in; arguments go to
 # the program. State (registry, home, browser.log) is kept in SPACEWALL_STATE, /tmp/spacewall by
-# default, so it lasts from one start to the next.
+# default, so it lasts from one start to the next. The X display is :99, or SPACEWALL_DISPLAY.
 set -e
 here=$(cd "$(dirname "$0")" && pwd)
 exe="$here/../src/bin/Debug/net48/ChromiumConcept.exe"
@@ -21,4 +21,4 @@ python3 -m http.server --bind 127.0.0.1 8123 --directory "$SPACEWALL_STATE" >/de
 trap 'kill $!' EXIT
 screens=""
 for n in $(seq 0 "$clients"); do screens="$screens -screen $n 800x600x24"; done
-xvfb-run -a -s "$screens +xinerama" mono "$exe" "$@"
+xvfb-run -n "${SPACEWALL_DISPLAY:-99}" -s "$screens +xinerama -ac" mono "$exe" "$@"
