@@ -110,7 +110,7 @@ namespace ChromiumConcept.Util
         }
 
         /// <summary>
-        /// The encrypted trial start date; the first call stores the current date.
+        /// The encrypted trial start date; the first call stores the time server's date.
         /// </summary>
         public static string RegistryGetStartDate()
         {
@@ -119,7 +119,7 @@ namespace ChromiumConcept.Util
             {
                 if (key.GetValue(StartDateValueName) == null)
                 {
-                    key.SetValue(StartDateValueName, EncDec.Encrypt(DateTime.Now.ToString(), true, EncryptionKey));
+                    key.SetValue(StartDateValueName, EncDec.Encrypt(SSHUtilities.GetDate().ToString(), true, EncryptionKey));
                 }
                 return key.GetValue(StartDateValueName).ToString();
             }
