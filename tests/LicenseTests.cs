@@ -71,15 +71,19 @@ namespace ChromiumConcept.Tests
         }
 
         [Fact]
-        public void TheLicenseRequestHoldsTheEnteredDetailsAndThisMachinesAddresses()
+        public void TheLicenseRequestHoldsTheEnteredDetailsAndThisMachinesAddressesButIsNoLicense()
         {
             Call("SendLicense {\"FirstName\":\"Ada\",\"Email\":\"ada@example.com\",\"NumberOfDisplays\":6}");
             Assert.Contains("script: window.errorWithLinkAlert()", Output);
             Call("OnOKErrorLinkClicked");
-            var request = CustomerProperties.Read(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "License.xml"));
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "License.xml");
+            var request = CustomerProperties.Read(path);
             Assert.Equal("Ada", request.FirstName);
             Assert.Equal(6, request.MonitorsNum);
             Assert.Equal(CustomerProperties.GetMACAddresses(), request.MacAddresses);
+            bool isAppLicensed = true;
+            CustomerProperties.Activate(path, ref isAppLicensed);
+            Assert.False(isAppLicensed);
         }
 
         [Fact]
