@@ -116,7 +116,7 @@ namespace CefSharp.WinForms
                 }
                 catch (Exception ex)
                 {
-                    return "error: " + (ex.GetBaseException().Message);
+                    return "error: " + ex.GetBaseException().Message;
                 }
             }
             return "error: no bound method or property " + name;
