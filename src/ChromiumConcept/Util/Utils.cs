@@ -83,11 +83,11 @@ namespace ChromiumConcept.Util
 
         /// <summary>
         /// Writes the licence request, in the licence file format, to the user's desktop for the
-        /// user to send to the publisher. It expires as it is written, so that it is no licence.
+        /// user to send to the publisher. It carries the earliest expiration date, so that it is no licence.
         /// </summary>
         public static void SaveLicenseRequestInfo(CustomerProperties customerProperties)
         {
-            customerProperties.ExpirationData = DateTime.Now;
+            customerProperties.ExpirationData = DateTime.MinValue;
             customerProperties.Write(Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), DesktopConstants.LicenseFilename));
         }
