@@ -8,12 +8,6 @@ namespace CefSharp
 
     public class FrameLoadEndEventArgs : EventArgs
     {
-        public FrameLoadEndEventArgs(string url)
-        {
-            Url = url;
-        }
-
-        public string Url { get; }
     }
 
     public static class WebBrowserExtensions
@@ -66,7 +60,7 @@ namespace CefSharp.WinForms
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(Address));
+            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs());
             new Thread(ReadCalls) { IsBackground = true }.Start();
         }
 
