@@ -23,24 +23,31 @@ namespace ChromiumConcept.BusinessLayer
                 var curScreen = spaceDScreens.FirstOrDefault(item => item.DisplayName == screen.DeviceName);
                 if (curScreen != null)
                 {
-                    // Each window runs its own modal loop on its own thread, so the caller never
-                    // blocks.
-                    Thread thread = new Thread(() =>
+                    // Each window runs its own modal loop on its own thread; the caller waits only
+                    // until the window is shown, so one thread adds at a time and every window is
+                    // in the list, with its handle, when it is returned.
+                    using (var shown = new ManualResetEventSlim())
                     {
-                        using (var identityWindow = new SplashNameId(curScreen.ClientIp, curScreen.Index.ToString(), screen.Bounds))
+                        Thread thread = new Thread(() =>
                         {
-                            // The list is returned before the threads add to it, and several
-                            // threads may add to it at once.
-                            monitorSpaceIds.Add(identityWindow);
-                            SetFormLocation(screen, identityWindow);
-                            identityWindow.WindowState = FormWindowState.Normal;
-                            identityWindow.BringToFront();
-                            identityWindow.TopLevel = true;
-                            identityWindow.Focus();
-                            identityWindow.ShowDialog();
-                        }
-                    });
-                    thread.Start();
+                            using (var identityWindow = new SplashNameId(curScreen.ClientIp, curScreen.Index.ToString(), screen.Bounds))
+                            {
+                                identityWindow.Shown += (sender, e) =>
+                                {
+                                    monitorSpaceIds.Add(identityWindow);
+                                    shown.Set();
+                                };
+                                SetFormLocation(screen, identityWindow);
+                                identityWindow.WindowState = FormWindowState.Normal;
+                                identityWindow.BringToFront();
+                                identityWindow.TopLevel = true;
+                                identityWindow.Focus();
+                                identityWindow.ShowDialog();
+                            }
+                        });
+                        thread.Start();
+                        shown.Wait();
+                    }
                 }
             }
             return monitorSpaceIds;
@@ -53,8 +60,11 @@ namespace ChromiumConcept.BusinessLayer
                 foreach (var identityWindow in monitorSpaceIds)
                 {
                     // Closing is posted through BeginInvoke because each window belongs to the
-                    // thread that created it.
-                    identityWindow.BeginInvoke(new Action(identityWindow.Close));
+                    // thread that created it; a window the user has closed has no handle left.
+                    if (identityWindow.IsHandleCreated)
+                    {
+                        identityWindow.BeginInvoke(new Action(identityWindow.Close));
+                    }
                 }
                 monitorSpaceIds.Clear();
             }

@@ -1,7 +1,9 @@
+using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ChromiumConcept.BusinessLayer.Resources;
 using ChromiumConcept.DataLayer;
 using Xunit;
 
@@ -10,6 +12,20 @@ namespace ChromiumConcept.Tests
     public class MonitorTests : ProgramTest
     {
         private static Form[] CalibrationScreens => Application.OpenForms.Cast<Form>().Where(f => f.BackgroundImage != null).ToArray();
+
+        private static SplashNameId[] IdentityWindows => Application.OpenForms.OfType<SplashNameId>().ToArray();
+
+        /// <summary>
+        /// The identity windows run on their own threads: waits up to five seconds for their count.
+        /// </summary>
+        private static int IdentityWindowsSettledAt(int count)
+        {
+            for (int i = 0; i < 50 && IdentityWindows.Length != count; i++)
+            {
+                Thread.Sleep(100);
+            }
+            return IdentityWindows.Length;
+        }
 
         /// <summary>
         /// The page calls from another thread than the window's, as the browser does.
@@ -29,6 +45,22 @@ namespace ChromiumConcept.Tests
         {
             var screens = RegistryManager.GetScreensDetails().OrderBy(s => s.Index);
             Assert.Equal(new[] { "1 127.0.0.1 Display 1", "2 127.0.0.2 Display 2" }, screens.Select(s => $"{s.Index} {s.ClientIp} {s.DisplayName}"));
+        }
+
+        [Fact]
+        public void IdentityWindowsCloseRightAfterOpeningAndAfterTheUserClosedOne()
+        {
+            Call("IdentifyMonitors [true]");
+            Assert.Null(Call("IdentifyMonitors [false]"));
+            Assert.Equal(0, IdentityWindowsSettledAt(0));
+            Call("IdentifyMonitors [true]");
+            Assert.Equal(2, IdentityWindowsSettledAt(2));
+            // Under Mono only the window shown last can end its modal loop first.
+            var closedByTheUser = IdentityWindows.Last();
+            closedByTheUser.Invoke(new Action(closedByTheUser.Close));
+            Assert.Equal(1, IdentityWindowsSettledAt(1));
+            Assert.Null(Call("IdentifyMonitors [false]"));
+            Assert.Equal(0, IdentityWindowsSettledAt(0));
         }
 
         [Fact]
