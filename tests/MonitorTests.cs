@@ -75,6 +75,13 @@ namespace ChromiumConcept.Tests
         }
 
         [Fact]
+        public void AWallWithoutASizeIsSavedAtTheDefaultSize()
+        {
+            Assert.Null(Call("UpdateCalibrationScreens {\"WallIndex\":19,\"IsCalibrated\":true,\"Monitors\":[{\"Id\":\"client1\",\"ScreenName\":\"client1\",\"WallIndex\":19}]}"));
+            Assert.Equal(new object[] { 1920, 1080 }, new[] { "Width", "Height" }.Select(name => Driver.Value("wall19", name)));
+        }
+
+        [Fact]
         public void AWallWithoutMonitorsChangesNothing()
         {
             Call("UpdateCalibrationScreens {\"WallIndex\":18,\"WallWidth\":1920,\"WallHeight\":1080,\"Monitors\":[]}");

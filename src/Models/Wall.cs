@@ -4,6 +4,7 @@ namespace ChromiumConcept.BusinessLayer.Models
     using System.Runtime.Serialization;
     using Microsoft.Win32;
     using Constants;
+    using Spacedesk = Constants.Spacedesk;
 
     /// <summary>
     /// One layout group: the extended group, a mirror group or a video wall, with its monitors and
@@ -40,9 +41,9 @@ namespace ChromiumConcept.BusinessLayer.Models
             // WallName plus WallIndex, so each index maps to one key.
             using (var wallKey = registryKey.CreateSubKey(WallFieldNamesConstants.WallName + WallIndex, true, RegistryOptions.Volatile))
             {
-                // A null width or height would make SetValue throw.
-                wallKey.SetValue(WallFieldNamesConstants.Width, WallWidth);
-                wallKey.SetValue(WallFieldNamesConstants.Height, WallHeight);
+                // A width or height the page did not set is saved as the default wall resolution.
+                wallKey.SetValue(WallFieldNamesConstants.Width, WallWidth ?? Spacedesk.MonitorDefaultValuesConstants.WallResolutionW);
+                wallKey.SetValue(WallFieldNamesConstants.Height, WallHeight ?? Spacedesk.MonitorDefaultValuesConstants.WallResolutionH);
             }
         }
         public List<Monitor> Monitors { get; set; } = new List<Monitor>();
