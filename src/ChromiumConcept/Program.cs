@@ -1,6 +1,7 @@
 using ChromiumConcept.BusinessLayer.Constants;
 using ChromiumConcept.Util;
 using System;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -23,8 +24,16 @@ namespace ChromiumConcept
             if (!new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
             {
                 if (MessageBox.Show(msg, Application.ProductName, MessageBoxButtons.YesNo) == DialogResult.Yes)
-
-                    Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName) { Verb = "runas", Arguments = args.Any() ? args.First() : string.Empty });
+                {
+                    try
+                    {
+                        Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName) { Verb = "runas", Arguments = args.Any() ? args.First() : string.Empty });
+                    }
+                    catch (Win32Exception)
+                    {
+                        // The user declined the elevation prompt: the program just quits.
+                    }
+                }
                 return;
 
             }
