@@ -99,9 +99,9 @@ namespace ChromiumConcept.BusinessLayer.Helpers
                     List<Tuple<Rectangle, Int32>> windowsIdByScreenRectangle = GetWindowsIdByScreenRectangle();
 
                     // Get all the relevant modes, and loop through each one:
-                    var relevantModes = DisplayModes.Where(d => DisplayPaths.Select(p => p.sourceInfo.id).Contains(d.id) && d.id != 0);
+                    var relevantModes = DisplayModes.Where(d => DisplayPaths.Select(p => p.sourceInfo.id).Contains(d.id) && d.infoType == Win32ApiEnumerations.DISPLAYCONFIG_MODE_INFO_TYPE.DISPLAYCONFIG_MODE_INFO_TYPE_SOURCE);
                     // relevantModes is a lazy query, so this Count() and the loop each evaluate
-                    // it. Mode id 0 is left out.
+                    // it. Only source modes are taken, as the loop reads their source mode.
                     log.InfoFormat("GetPositionsAndWindowsIdsByScreenNumber: Relevant modes count is {0}.", relevantModes.Count());
 
                     foreach (var m in relevantModes)
@@ -292,13 +292,12 @@ namespace ChromiumConcept.BusinessLayer.Helpers
                             // Finds the entry whose name continues with "1\" after "DISPLAY",
                             // which is DISPLAY1 but not DISPLAY12.
                             var monitorPrimary = _monitorsInfo.FirstOrDefault(m => m.Device_Name.Substring(m.Device_Name.IndexOf("DISPLAY") + "DISPLAY".Length, 2) == "1\\");
-                            if (_monitorsInfo.First().Device_Name != monitorPrimary.Device_Name)
+                            if (monitorPrimary != null && _monitorsInfo.First().Device_Name != monitorPrimary.Device_Name)
                             {
-                                // Puts the DISPLAY1 entry at index 0, so it gets number 1, and
-                                // moves the former first entry to index 1.
-                                var AppDisplay = _monitorsInfo.First();
-                                _monitorsInfo[0] = monitorPrimary;
-                                _monitorsInfo[1] = AppDisplay;
+                                // Moves the DISPLAY1 entry to index 0, so it gets number 1; the
+                                // former first entry and those after it move up one place.
+                                _monitorsInfo.Remove(monitorPrimary);
+                                _monitorsInfo.Insert(0, monitorPrimary);
                             }
                         }
                         else
