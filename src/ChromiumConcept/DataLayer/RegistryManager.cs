@@ -166,15 +166,20 @@ namespace ChromiumConcept.DataLayer
             }
             set
             {
-                // The service restart happens only when the settings key has to be created here.
+                // The service restart happens only when the settings key has to be created here,
+                // after the flag is written, so the service starts with it.
                 var el = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true);
-                if (el == null)
+                bool isCreated = el == null;
+                if (isCreated)
                 {
                     el = HKeyLocalMachine.CreateSubKey(SpacedeskConstants.BaseSettingsKey, true);
-                    Utils.RestartService("spacedeskService");
                 }
                 el.SetValue(SpacedeskConstants.VideoWallEnabled, Convert.ToInt32(value));
                 el.Close();
+                if (isCreated)
+                {
+                    Utils.RestartService("spacedeskService");
+                }
             }   
         }
 
@@ -375,14 +380,14 @@ namespace ChromiumConcept.DataLayer
                     .Where(mn =>
                     {
                         using (var monitor = videoWallSettingsKey.OpenSubKey(mn, false))
+                        using (var volatileMonitor = monitor.OpenSubKey(SpacedeskConstants.VolatileSubKey, false))
                         {
                             // Only monitors with no WallIndex and a connected flag in their
                             // volatile subkey count. If that volatile subkey is missing, this
                             // throws.
                             return monitor.GetValue(MonitorFieldNamesConstants.WallIndex) == null 
                                    && 
-                                   Convert.ToInt32(monitor.OpenSubKey(
-                                       SpacedeskConstants.VolatileSubKey, false)
+                                   Convert.ToInt32(volatileMonitor
                                        .GetValue(MonitorFieldNamesConstants.ClientConnected)) ==
                                    SpacedeskConstants.MonitorConnectedIndicator;
                         }
@@ -469,10 +474,12 @@ namespace ChromiumConcept.DataLayer
         /// </summary>
         public static void CreateMainSubKeys()
         {
-            // Creates the connectors key only when it is missing. The handle returned by the check
-            // is not disposed.
-            if (HKeyLocalMachine.OpenSubKey(SpacedeskConstants.ConnectorsAdapter0Key) == null)
-                HKeyLocalMachine.CreateSubKey(SpacedeskConstants.ConnectorsAdapter0Key);
+            // Creates the connectors key only when it is missing.
+            using (var connectorsAdapterKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.ConnectorsAdapter0Key))
+            {
+                if (connectorsAdapterKey == null)
+                    HKeyLocalMachine.CreateSubKey(SpacedeskConstants.ConnectorsAdapter0Key).Close();
+            }
         }
 
         /// <summary>
