@@ -104,10 +104,12 @@ namespace ChromiumConcept.BusinessLayer
             {
                 browserPath = "iexplore";
             }
-            Process browserProcess = new Process();
-            browserProcess.StartInfo = new ProcessStartInfo(browserPath);
-            browserProcess.StartInfo.Arguments = "\"" + href.Replace("\"", string.Empty).TrimEnd('\\') + "\"";
-            browserProcess.Start();
+            using (Process browserProcess = new Process())
+            {
+                browserProcess.StartInfo = new ProcessStartInfo(browserPath);
+                browserProcess.StartInfo.Arguments = "\"" + href.Replace("\"", string.Empty).TrimEnd('\\') + "\"";
+                browserProcess.Start();
+            }
             return href;
         }
 
@@ -477,9 +479,9 @@ namespace ChromiumConcept.BusinessLayer
             {
                 MonitorAdjustments adjustment = JsonConvert.DeserializeObject<MonitorAdjustments>(json);
 
-                // Uses the source created above, unless a newer call has already replaced the
-                // field by the time the token is read.
-                await _monitorAdjustmentService.ApplyMonitorAdjustments(adjustment, _cancellationTokenSource.Token);
+                // Uses the source created above, even when a newer call has already replaced the
+                // field.
+                await _monitorAdjustmentService.ApplyMonitorAdjustments(adjustment, newCancellationTokenSource.Token);
             }
             catch (OperationCanceledException)
             {
@@ -546,12 +548,15 @@ namespace ChromiumConcept.BusinessLayer
                     {
                         browser = browser.Substring(0, browser.LastIndexOf(".exe") + 4);
                     }
-                    registryKey.Close();
                 }
             }
             catch
             {
                 return string.Empty;
+            }
+            finally
+            {
+                registryKey?.Close();
             }
             return browser;
         }
