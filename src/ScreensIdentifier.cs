@@ -17,39 +17,46 @@ namespace ChromiumConcept.BusinessLayer
         public static List<SplashNameId> IdentifyScreen(ref List<IdentityScreenModel> spaceDScreens)
         {
             var monitorSpaceIds = new List<SplashNameId>();
+            // Released once for each window when it is shown; the list is returned when every
+            // window is in it, with its handle.
+            var shown = new SemaphoreSlim(0);
+            int windowsCount = 0;
             foreach (var screen in Screen.AllScreens)
             {
                 // Screens are matched by device name; screens without a match get no window.
                 var curScreen = spaceDScreens.FirstOrDefault(item => item.DisplayName == screen.DeviceName);
                 if (curScreen != null)
                 {
-                    // Each window runs its own modal loop on its own thread; the caller waits only
-                    // until the window is shown, so one thread adds at a time and every window is
-                    // in the list, with its handle, when it is returned.
-                    using (var shown = new ManualResetEventSlim())
+                    // Each window runs its own modal loop on its own thread.
+                    Thread thread = new Thread(() =>
                     {
-                        Thread thread = new Thread(() =>
+                        using (var identityWindow = new SplashNameId(curScreen.ClientIp, curScreen.Index.ToString(), screen.Bounds))
                         {
-                            using (var identityWindow = new SplashNameId(curScreen.ClientIp, curScreen.Index.ToString(), screen.Bounds))
+                            identityWindow.Shown += (sender, e) =>
                             {
-                                identityWindow.Shown += (sender, e) =>
+                                lock (monitorSpaceIds)
                                 {
                                     monitorSpaceIds.Add(identityWindow);
-                                    shown.Set();
-                                };
-                                SetFormLocation(screen, identityWindow);
-                                identityWindow.WindowState = FormWindowState.Normal;
-                                identityWindow.BringToFront();
-                                identityWindow.TopLevel = true;
-                                identityWindow.Focus();
-                                identityWindow.ShowDialog();
-                            }
-                        });
-                        thread.Start();
-                        shown.Wait();
-                    }
+                                }
+                                shown.Release();
+                            };
+                            SetFormLocation(screen, identityWindow);
+                            identityWindow.WindowState = FormWindowState.Normal;
+                            identityWindow.BringToFront();
+                            identityWindow.TopLevel = true;
+                            identityWindow.Focus();
+                            identityWindow.ShowDialog();
+                        }
+                    });
+                    thread.Start();
+                    windowsCount++;
                 }
             }
+            for (int i = 0; i < windowsCount; i++)
+            {
+                shown.Wait();
+            }
+            shown.Dispose();
             return monitorSpaceIds;
         }
 

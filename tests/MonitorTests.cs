@@ -55,7 +55,7 @@ namespace ChromiumConcept.Tests
             Assert.Equal(0, IdentityWindowsSettledAt(0));
             Call("IdentifyMonitors [true]");
             Assert.Equal(2, IdentityWindowsSettledAt(2));
-            // Under Mono only the window shown last can end its modal loop first.
+            // Under Mono, of several modal windows only the active one, shown last, can close.
             var closedByTheUser = IdentityWindows.Last();
             closedByTheUser.Invoke(new Action(closedByTheUser.Close));
             Assert.Equal(1, IdentityWindowsSettledAt(1));
