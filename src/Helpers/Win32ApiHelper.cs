@@ -295,7 +295,7 @@ namespace ChromiumConcept.BusinessLayer.Helpers
                             if (monitorPrimary != null && _monitorsInfo.First().Device_Name != monitorPrimary.Device_Name)
                             {
                                 // Moves the DISPLAY1 entry to index 0, so it gets number 1; the
-                                // former first entry and those after it move up one place.
+                                // entries that stood before it each move one place back.
                                 _monitorsInfo.Remove(monitorPrimary);
                                 _monitorsInfo.Insert(0, monitorPrimary);
                             }
