@@ -53,13 +53,13 @@ namespace ChromiumConcept.BusinessLayer.Models
         {
             using (var screenMonitorKey = settingsKey.OpenSubKey(ScreenName, true))
             {
-                // Missing values fall back to 1920x1080, 0 rotation and origin 0,0.
-                screenMonitorKey.SetValue(MonitorFieldNamesConstants.Width, Width ?? 1920);
-                screenMonitorKey.SetValue(MonitorFieldNamesConstants.Height, Height ?? 1080);
-                screenMonitorKey.SetValue(Rotation, Angle ?? 0);
+                // Missing values fall back to the monitor defaults: 1920x1080, 0 rotation and origin 0,0.
+                screenMonitorKey.SetValue(MonitorFieldNamesConstants.Width, Width ?? Spacedesk.MonitorDefaultValuesConstants.MonitorWidth);
+                screenMonitorKey.SetValue(MonitorFieldNamesConstants.Height, Height ?? Spacedesk.MonitorDefaultValuesConstants.MonitorHeight);
+                screenMonitorKey.SetValue(Rotation, Angle ?? Spacedesk.MonitorDefaultValuesConstants.MonitorAngle);
 
-                screenMonitorKey.SetValue(OriginX, LeftPosition ?? 0);
-                screenMonitorKey.SetValue(OriginY, TopPosition ?? 0);
+                screenMonitorKey.SetValue(OriginX, LeftPosition ?? Spacedesk.MonitorDefaultValuesConstants.MonitorLeftPosition);
+                screenMonitorKey.SetValue(OriginY, TopPosition ?? Spacedesk.MonitorDefaultValuesConstants.MonitorTopPosition);
 
                 screenMonitorKey.SetValue(MonitorFieldNamesConstants.Brightness, Brightness ?? Spacedesk.MonitorDefaultValuesConstants.Brightness);
                 screenMonitorKey.SetValue(MonitorFieldNamesConstants.Contrast, Contrast ?? Spacedesk.MonitorDefaultValuesConstants.Contrast);
