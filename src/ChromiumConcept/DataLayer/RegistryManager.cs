@@ -97,17 +97,17 @@ namespace ChromiumConcept.DataLayer
                 // under the same settings key.
                 if (mirrorGroups != null && mirrorGroups.Any())
                 {
-                    using (RegistryKey videoWallSettingsKey =
+                    using (RegistryKey baseSettingsKey =
                         HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true))
                     {
                         foreach (var group in mirrorGroups)
                         {
-                            group.Save(videoWallSettingsKey);
+                            group.Save(baseSettingsKey);
                             // Each group's Monitors must be non-null, or the save fails and is
                             // rethrown.
                             foreach (var monitor in group.Monitors)
                             {
-                                monitor.Save(videoWallSettingsKey);
+                                monitor.Save(baseSettingsKey);
                             }
                         }
                     }
@@ -158,24 +158,24 @@ namespace ChromiumConcept.DataLayer
         {
             get
             {
-                using (var el = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey))
+                using (var baseSettingsKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey))
                 {
-                    int? isRLset = (int?)el?.GetValue(SpacedeskConstants.VideoWallEnabled);
-                    return isRLset.HasValue && isRLset == SpacedeskConstants.VideoWallEnabledIndicator;
+                    int? isEnabled = (int?)baseSettingsKey?.GetValue(SpacedeskConstants.VideoWallEnabled);
+                    return isEnabled.HasValue && isEnabled == SpacedeskConstants.VideoWallEnabledIndicator;
                 }
             }
             set
             {
                 // The service restart happens only when the settings key has to be created here,
                 // after the flag is written, so the service starts with it.
-                var el = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true);
-                bool isCreated = el == null;
+                var baseSettingsKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true);
+                bool isCreated = baseSettingsKey == null;
                 if (isCreated)
                 {
-                    el = HKeyLocalMachine.CreateSubKey(SpacedeskConstants.BaseSettingsKey, true);
+                    baseSettingsKey = HKeyLocalMachine.CreateSubKey(SpacedeskConstants.BaseSettingsKey, true);
                 }
-                el.SetValue(SpacedeskConstants.VideoWallEnabled, Convert.ToInt32(value));
-                el.Close();
+                baseSettingsKey.SetValue(SpacedeskConstants.VideoWallEnabled, Convert.ToInt32(value));
+                baseSettingsKey.Close();
                 if (isCreated)
                 {
                     Utils.RestartService("spacedeskService");
@@ -187,20 +187,20 @@ namespace ChromiumConcept.DataLayer
         {
             get
             {
-                using (var el = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, false))
+                using (var baseSettingsKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, false))
                 {
-                    int? isSet = (int?)el?.GetValue(SpacedeskConstants.DisplaySettingsWasSet);
+                    int? isSet = (int?)baseSettingsKey?.GetValue(SpacedeskConstants.DisplaySettingsWasSet);
                     return isSet.HasValue && isSet == SpacedeskConstants.DisplaySettingsWasSetIndicator;
                 }
             }
             set
             {
                 // Unlike VideoWallEnabled, creating the key here does not restart the service.
-                var el = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true) ??
+                var baseSettingsKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true) ??
                          HKeyLocalMachine.CreateSubKey(SpacedeskConstants.BaseSettingsKey, true);
                 // Stored as 1 for true and 0 for false.
-                el.SetValue(SpacedeskConstants.DisplaySettingsWasSet, Convert.ToInt32(value));
-                el.Close();
+                baseSettingsKey.SetValue(SpacedeskConstants.DisplaySettingsWasSet, Convert.ToInt32(value));
+                baseSettingsKey.Close();
             }
         }
         #endregion
@@ -284,10 +284,10 @@ namespace ChromiumConcept.DataLayer
             using (RegistryKey connectorsAdapterKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.ConnectorsAdapter0Key))
             {
                 // Get all writed monitors.
-                var clientDeviceDevicePath = connectorsAdapterKey.GetValueNames()
+                var clientDeviceIdValueNames = connectorsAdapterKey.GetValueNames()
                     .Where(vn => vn.Contains("ClientDeviceID"));
 
-                foreach (var monitorValueName in clientDeviceDevicePath)
+                foreach (var monitorValueName in clientDeviceIdValueNames)
                 {
                     string monitorName = connectorsAdapterKey.GetValue(monitorValueName).ToString();
                     var connectorIndex = Regex.Match(monitorValueName, @"Connector(.*)_ClientDeviceID");
@@ -310,12 +310,12 @@ namespace ChromiumConcept.DataLayer
         {
             // Monitor names are collected before anything is deleted. Their WallIndex values are
             // cleared before the wall subkey itself is removed.
-            string[] connecttedMonitorNames = GetMonitorsNamesInWall(wallIndex);
+            string[] monitorNamesInWall = GetMonitorsNamesInWall(wallIndex);
 
             using (RegistryKey baseSettingsKey =
                 HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, true))
             {
-                foreach (var monitorName in connecttedMonitorNames)
+                foreach (var monitorName in monitorNamesInWall)
                 {
                     DeleteMonitorFromWall(monitorName);
                 }
@@ -330,14 +330,14 @@ namespace ChromiumConcept.DataLayer
         /// <param name="monitorName">Name of the monitor.</param>
         public static void DeleteMonitorFromWall(string monitorName)
         {
-            using (RegistryKey videoWallSettingsKey =
+            using (RegistryKey monitorKey =
                 HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey + "\\" + monitorName, true))
             {
                 // Clears only the WallIndex value and leaves the monitor subkey. The monitor
                 // subkey must exist, or this throws a NullReferenceException.
-                if (videoWallSettingsKey.GetValue(MonitorFieldNamesConstants.WallIndex) != null)
+                if (monitorKey.GetValue(MonitorFieldNamesConstants.WallIndex) != null)
                 {
-                    videoWallSettingsKey.DeleteValue(MonitorFieldNamesConstants.WallIndex);
+                    monitorKey.DeleteValue(MonitorFieldNamesConstants.WallIndex);
                 }
             }
         }
@@ -349,14 +349,14 @@ namespace ChromiumConcept.DataLayer
         /// <returns>Monitors in wall.</returns>
         public static string[] GetMonitorsNamesInWall(string wallIndex)
         {
-            using (RegistryKey videoWallSettingsKey =
+            using (RegistryKey baseSettingsKey =
                 HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, false))
             {
-                return videoWallSettingsKey.GetSubKeyNames()
+                return baseSettingsKey.GetSubKeyNames()
                     .Where(m => !m.Contains(SpacedeskConstants.WallName))
                     .Where(m =>
                     {
-                        using (var monitor = videoWallSettingsKey.OpenSubKey(m, false))
+                        using (var monitor = baseSettingsKey.OpenSubKey(m, false))
                         {
                             // Comparison is done on the string form. A monitor with no WallIndex
                             // never matches.
@@ -373,13 +373,13 @@ namespace ChromiumConcept.DataLayer
         /// <returns>Array of monitor names.</returns>
         public static string[] GetActiveMonitorsNamesInExtendedGroup()
         {
-            using (var videoWallSettingsKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, false))
+            using (var baseSettingsKey = HKeyLocalMachine.OpenSubKey(SpacedeskConstants.BaseSettingsKey, false))
             {
-                return videoWallSettingsKey.GetSubKeyNames()
+                return baseSettingsKey.GetSubKeyNames()
                     .Where(name => !name.Contains(SpacedeskConstants.WallName))
                     .Where(mn =>
                     {
-                        using (var monitor = videoWallSettingsKey.OpenSubKey(mn, false))
+                        using (var monitor = baseSettingsKey.OpenSubKey(mn, false))
                         using (var volatileMonitor = monitor.OpenSubKey(SpacedeskConstants.VolatileSubKey, false))
                         {
                             // Only monitors with no WallIndex and a connected flag in their
@@ -413,12 +413,12 @@ namespace ChromiumConcept.DataLayer
                     .Where(monitorWithIndexes.Keys.Contains);
                 foreach (var monitorName in subKeyNames)
                 {
-                    using (var monitorRegistryClass = baseSettingsKey.OpenSubKey(monitorName))
+                    using (var monitorKey = baseSettingsKey.OpenSubKey(monitorName))
                     {
-                        using (var volatileMonitorRegistryClass =
-                            monitorRegistryClass.OpenSubKey(SpacedeskConstants.VolatileSubKey))
+                        using (var volatileMonitorKey =
+                            monitorKey.OpenSubKey(SpacedeskConstants.VolatileSubKey))
                         {
-                            string ip = monitorRegistryClass
+                            string ip = monitorKey
                                 .GetValue(MonitorFieldNamesConstants.ClientDescription)?.ToString()
                                 .Split()?
                                 .Last();
@@ -426,26 +426,26 @@ namespace ChromiumConcept.DataLayer
                             // A missing volatile subkey or value converts to 0, which reads as not
                             // connected, unless 0 is the connected indicator.
                             var isActive = Convert.ToInt32(
-                                       volatileMonitorRegistryClass?.GetValue(MonitorFieldNamesConstants.ClientConnected))
+                                       volatileMonitorKey?.GetValue(MonitorFieldNamesConstants.ClientConnected))
                                    ==
                                            SpacedeskConstants.MonitorConnectedIndicator;
 
                             // These casts require DWORD values. A missing value becomes null, and
                             // any other type throws InvalidCastException.
                             int? wallIndex =
-                                (int?)monitorRegistryClass.GetValue(MonitorFieldNamesConstants.WallIndex);
+                                (int?)monitorKey.GetValue(MonitorFieldNamesConstants.WallIndex);
 
                             int? brightness =
-                                (int?)monitorRegistryClass.GetValue(MonitorFieldNamesConstants.Brightness);
+                                (int?)monitorKey.GetValue(MonitorFieldNamesConstants.Brightness);
 
                             int? contrast =
-                                (int?)monitorRegistryClass.GetValue(MonitorFieldNamesConstants.Contrast);
+                                (int?)monitorKey.GetValue(MonitorFieldNamesConstants.Contrast);
 
                             int? compressionSubSampling =
-                                (int?)monitorRegistryClass.GetValue(MonitorFieldNamesConstants.CompressionSubSampling);
+                                (int?)monitorKey.GetValue(MonitorFieldNamesConstants.CompressionSubSampling);
 
                             int? compressionQuality =
-                                (int?)monitorRegistryClass.GetValue(MonitorFieldNamesConstants.CompressionQuality);
+                                (int?)monitorKey.GetValue(MonitorFieldNamesConstants.CompressionQuality);
 
                             monitorsList.Add(new Monitor()
                             {
