@@ -35,7 +35,7 @@ namespace ChromiumConcept.BusinessLayer
         /// Static so the identity windows opened by one call can be closed by a later call with
         /// isOpen false.
         /// </summary>
-        private static List<SplashNameId> monitorSpaceIds;
+        private static List<SplashNameId> identityWindows;
         /// <summary>
         /// Set by SendLicense and read by OnOKErrorLinkClicked; null until SendLicense has run
         /// once.
@@ -451,11 +451,11 @@ namespace ChromiumConcept.BusinessLayer
             if (isOpen)
             {
                 // Keeps the opened windows so a later call with isOpen false can close them.
-                monitorSpaceIds = ScreensIdentifier.IdentifyScreen(ref spaceDScreens);
+                identityWindows = ScreensIdentifier.IdentifyScreen(ref spaceDScreens);
             }
             else
             {
-                ScreensIdentifier.CloseWindows(ref monitorSpaceIds);
+                ScreensIdentifier.CloseWindows(ref identityWindows);
             }
         }
 

@@ -16,7 +16,7 @@ namespace ChromiumConcept.BusinessLayer
     {
         public static List<SplashNameId> IdentifyScreen(ref List<IdentityScreenModel> spaceDScreens)
         {
-            var monitorSpaceIds = new List<SplashNameId>();
+            var identityWindows = new List<SplashNameId>();
             // Released once for each window when it is shown; the list is returned when every
             // window is in it, with its handle.
             var shown = new SemaphoreSlim(0);
@@ -34,9 +34,9 @@ namespace ChromiumConcept.BusinessLayer
                         {
                             identityWindow.Shown += (sender, e) =>
                             {
-                                lock (monitorSpaceIds)
+                                lock (identityWindows)
                                 {
-                                    monitorSpaceIds.Add(identityWindow);
+                                    identityWindows.Add(identityWindow);
                                 }
                                 shown.Release();
                             };
@@ -57,14 +57,14 @@ namespace ChromiumConcept.BusinessLayer
                 shown.Wait();
             }
             shown.Dispose();
-            return monitorSpaceIds;
+            return identityWindows;
         }
 
-        public static void CloseWindows(ref List<SplashNameId> monitorSpaceIds)
+        public static void CloseWindows(ref List<SplashNameId> identityWindows)
         {
-            if (monitorSpaceIds != null)
+            if (identityWindows != null)
             {
-                foreach (var identityWindow in monitorSpaceIds)
+                foreach (var identityWindow in identityWindows)
                 {
                     // Closing is posted through BeginInvoke because each window belongs to the
                     // thread that created it; a window the user has closed has no handle left.
@@ -73,7 +73,7 @@ namespace ChromiumConcept.BusinessLayer
                         identityWindow.BeginInvoke(new Action(identityWindow.Close));
                     }
                 }
-                monitorSpaceIds.Clear();
+                identityWindows.Clear();
             }
         }
 
