@@ -211,8 +211,6 @@ namespace ChromiumConcept.BusinessLayer
                 MacAddresses = CustomerProperties.GetMACAddresses(),
             };
 
-            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "License.xml");
-
             //Show error alert with license request link
             this.ShowErrorWithLinkAlert();
         }
@@ -490,13 +488,13 @@ namespace ChromiumConcept.BusinessLayer
             catch (RegistryException ex)
             {
                 _log.Error($"Registry error in ApplyMonitorAdjustments: {ex.Message}");
-                var result = MessageBox.Show(ex.Message, "Registry error",
+                MessageBox.Show(ex.Message, "Registry error",
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             catch (Exception ex)
             {
                 _log.Error($"Fatal error in ApplyMonitorAdjustments: {ex.Message}");
-                var result = MessageBox.Show(ex.Message, "Fatal error",
+                MessageBox.Show(ex.Message, "Fatal error",
                 MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally

@@ -79,7 +79,6 @@ namespace ChromiumConcept.BusinessLayer
 
         private static void SetFormLocation(Screen screen, Form identityWindow)
         {
-            var currentScreenRect = screen.Bounds;
             // Centres the window on the screen; for example, a 1920-wide screen at X 0 and a
             // 400-wide window give Left 960 - 200 = 760.
             identityWindow.Left = screen.Bounds.X + (int)Math.Round(0.5 * screen.Bounds.Width) - (int)Math.Round(0.5 * identityWindow.Width);
