@@ -356,7 +356,7 @@ namespace ChromiumConcept.BusinessLayer
                  * 3. Set properties for all virtual monitors.
                  */
 
-                Utils.ShowIdSlash = false;
+                Utils.ShowIdSplash = false;
                 Utils.ShowProgressForm = true;
                 var preset = JsonConvert.DeserializeObject<Preset>(json);
                 // Indexes are set first, then wall monitors are removed, then properties are

@@ -22,7 +22,7 @@ namespace ChromiumConcept.Util
         /// <summary>
         /// Whether the identity windows are to be shown.
         /// </summary>
-        public static bool ShowIdSlash { get; set; }
+        public static bool ShowIdSplash { get; set; }
 
         /// <summary>
         /// True shows a small modeless progress window over the main window; false closes it.
