@@ -173,19 +173,19 @@ namespace ChromiumConcept.BusinessLayer.Helpers
                 // First we need the list that will order the screen's devices by order as expected.
                 for (int i = 0; i < allScreenLength; i++)
                 {
-                    int recentCount = 0;
+                    int windowsId = 0;
                     // With no monitor data, the number is the screen's position, e.g. the third
                     // screen gets 3.
                     if (!monitorsInfo.Any())
                     {
-                        recentCount = i + 1;
+                        windowsId = i + 1;
                     }
                     else if (i == 0 && allScreenList[i].Primary)
                     {
                         // Only when the first screen is also the primary one is it numbered 1
                         // without a lookup.
                         log.Info("Function 'windowsIdByScreenRectangle', Rule exception - Id is set to 1.");
-                        recentCount = 1;
+                        windowsId = 1;
                     }
                     else
                     {
@@ -217,10 +217,10 @@ namespace ChromiumConcept.BusinessLayer.Helpers
                             // the number, e.g. index 2 gives 3.
                             var lastMonitorInfo = monitorsInfo.LastOrDefault(m => m.Device_Name.Contains(deviceName));
                             int index = monitorsInfo.ToList().IndexOf(lastMonitorInfo);
-                            recentCount = index + 1;
+                            windowsId = index + 1;
                         }
                     }
-                    toReturn.Add(new Tuple<Rectangle, int>(allScreenList[i].Bounds, recentCount));
+                    toReturn.Add(new Tuple<Rectangle, int>(allScreenList[i].Bounds, windowsId));
                 }
 
                 _rectangleByWindowsId = toReturn;
