@@ -53,7 +53,7 @@ namespace ChromiumConcept.BusinessLayer.Models
         {
             using (var screenMonitorKey = settingsKey.OpenSubKey(ScreenName, true))
             {
-                // Missing values fall back to the monitor defaults: 1920x1080, 0 rotation and origin 0,0.
+                // Missing values fall back to 1920x1080, 0 rotation and origin 0,0.
                 screenMonitorKey.SetValue(MonitorFieldNamesConstants.Width, Width ?? Spacedesk.MonitorDefaultValuesConstants.MonitorWidth);
                 screenMonitorKey.SetValue(MonitorFieldNamesConstants.Height, Height ?? Spacedesk.MonitorDefaultValuesConstants.MonitorHeight);
                 screenMonitorKey.SetValue(Rotation, Angle ?? Spacedesk.MonitorDefaultValuesConstants.MonitorAngle);
